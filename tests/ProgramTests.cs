@@ -18,25 +18,25 @@ namespace WelmeTra.CodeGen.Tests
 
 		private readonly string _folder = Directory.CreateTempSubdirectory().FullName;
 
-		private int Run(string section, out string output, params string[] arguments)
+		private string Target => Path.Combine(_folder, "out.cs");
+
+		private int Run(string section, out string output, params string[] pairs)
 		{
 			File.WriteAllText(Path.Combine(_folder, "model.xml"), Model);
 			File.WriteAllText(Path.Combine(_folder, "t.xslt"), string.Format(Transform, section));
 			ProcessStartInfo start = new ProcessStartInfo("dotnet") { WorkingDirectory = _folder, RedirectStandardOutput = true };
-			start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "CodeGen.dll"));
-			foreach (string argument in arguments) start.ArgumentList.Add(argument);
+			foreach (string argument in new[] { Path.Combine(AppContext.BaseDirectory, "CodeGen.dll"), "model.xml", "t.xslt", Target }) start.ArgumentList.Add(argument);
+			foreach (string argument in pairs) start.ArgumentList.Add(argument);
 			Process process = Process.Start(start);
 			output = process.StandardOutput.ReadToEnd();
 			process.WaitForExit();
 			return process.ExitCode;
 		}
 
-		private string Target => Path.Combine(_folder, "out.cs");
-
 		[Fact]
 		public void WritesTheResultWithParametersAndConfigSection()
 		{
-			Assert.Equal(0, Run("codeGen", out _, "model.xml", "t.xslt", "out.cs", "cls", "Foo"));
+			Assert.Equal(0, Run("codeGen", out _, "cls", "Foo"));
 			Assert.Equal("codeGen:Foo:AB", File.ReadAllText(Target));
 		}
 
@@ -45,14 +45,14 @@ namespace WelmeTra.CodeGen.Tests
 		{
 			File.WriteAllText(Target, new string('x', 100));
 			File.SetAttributes(Target, FileAttributes.ReadOnly);
-			Assert.Equal(0, Run("codeGen", out _, "model.xml", "t.xslt", "out.cs", "cls", "Foo"));
+			Assert.Equal(0, Run("codeGen", out _, "cls", "Foo"));
 			Assert.Equal("codeGen:Foo:AB", File.ReadAllText(Target));
 		}
 
 		[Fact]
 		public void RejectsAnOddCountOfExtraArguments()
 		{
-			Assert.Equal(1, Run("codeGen", out string output, "model.xml", "t.xslt", "out.cs", "cls"));
+			Assert.Equal(1, Run("codeGen", out string output, "cls"));
 			Assert.StartsWith("CodeGen model transform target [name value]*", output);
 			Assert.False(File.Exists(Target));
 		}
@@ -61,7 +61,7 @@ namespace WelmeTra.CodeGen.Tests
 		public void AFailingTransformLeavesTheTargetAsItWas()
 		{
 			File.WriteAllText(Target, "old");
-			Assert.Equal(2, Run("missing", out string output, "model.xml", "t.xslt", "out.cs", "cls", "Foo"));
+			Assert.Equal(2, Run("missing", out string output, "cls", "Foo"));
 			Assert.StartsWith("xslt failed", output);
 			Assert.Equal("old", File.ReadAllText(Target));
 		}
