@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Xml.Xsl;
-using System.Security.Cryptography;
 using System.Configuration;
 
 namespace WelmeTra.CodeGen
